@@ -170,7 +170,8 @@ public partial class AppShell : Shell
             // login page; only a missing login does.
             if (sw && !is_logged)
             {
-                await Navigation.PushAsync(new Login());
+                // This runs on its own thread: the page is pushed on the main thread
+                await MainThread.InvokeOnMainThreadAsync(() => Navigation.PushAsync(new Login()));
                 // Only reached when the user was not logged in; polls once a second until the
                 // login page sets a positive user id.
                 while (Gbl.User.Id <= 0)

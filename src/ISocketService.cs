@@ -1,4 +1,3 @@
-using Android.Net;
 using Obtevan.AppModel;
 using System.Net.Sockets;
 using Microsoft.Maui.Networking;

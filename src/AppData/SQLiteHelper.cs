@@ -1,6 +1,5 @@
 using SQLite;
 using System.Runtime.InteropServices.Marshalling;
-using CommunityToolkit.Maui.Converters;
 using Obtevan.AppModel;
 
 namespace Obtevan.AppData;

@@ -1,7 +1,7 @@
 using Obtevan.AppData;
 using Obtevan.AppLogic;
 using Obtevan.AppModel;
-using Obtevan.AppModel.JsonResponses;
+using static Obtevan.AppModel.JsonResponses;
 using Newtonsoft.Json;
 using System.Net;
 using System.Net.Sockets;

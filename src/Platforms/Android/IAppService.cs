@@ -1,7 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.OS;
-using AndroidX.Core.App;
 using CommunityToolkit.Maui.Views;
 
 

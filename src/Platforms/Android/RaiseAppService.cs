@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Util;
 using Obtevan.Platforms.Android;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;

@@ -1,0 +1,6 @@
+namespace Obtevan.AppModel;
+
+public class AppLatLonAddModel : AppLatLonModel
+{
+    public string Address { get; set; } = "";
+}

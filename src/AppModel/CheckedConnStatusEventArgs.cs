@@ -1,0 +1,6 @@
+namespace Obtevan.AppModel;
+
+public class CheckedConnStatusEventArgs : EventArgs
+{
+    public bool OnLine { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Obtevan.AppModel;
+
+public class GotTripDataEventArgs : EventArgs
+{
+    public long TripId { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Obtevan.AppModel;
+
+public class LocationGotEventArgs : EventArgs
+{
+    public Location MyLocation { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Obtevan.AppModel;
+
+public class NotLoggedEventArgs : EventArgs
+{
+    public string Msg { get; set; } = "";
+}

@@ -1,0 +1,6 @@
+namespace Obtevan.AppModel;
+
+public class StatusChangedEventArgs : EventArgs
+{
+    public string Status { get; set; } = "";
+}

@@ -1,0 +1,6 @@
+namespace Obtevan.AppModel;
+
+public class StatusOnChangeEventArgs : EventArgs
+{
+    public string Status { get; set; } = "";
+}

@@ -1,0 +1,8 @@
+using Android.App;
+
+namespace Obtevan;
+
+[Activity(MainLauncher = true)]
+public class MainActivity : MauiAppCompatActivity
+{
+}
