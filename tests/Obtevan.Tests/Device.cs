@@ -79,6 +79,10 @@ public sealed class Device : IDisposable
         lock (lines) return string.Join("\n", lines.Skip(from).TakeWhile(line => !line.StartsWith("TOOLBAR")).Append(lines.Skip(from).First(line => line.StartsWith("TOOLBAR"))));
     }
 
+    /// <summary>Shows the screen until text is on it.</summary>
+    public string WaitShow(string text, int seconds = 15) =>
+        Until(() => Show() is var screen && screen.Contains(text) ? screen : null, seconds, "the screen to show " + text);
+
     public int Count { get { lock (lines) return lines.Count; } }
 
     /// <summary>What the phone printed since from: each line with text in it.</summary>
@@ -115,7 +119,8 @@ public sealed class Device : IDisposable
         WaitFor("ALERT Obtevan: Welcome");
         Send("gps 10.98 -74.80");
         Send("tap btnConn");
-        Until(() => Server.Statuses.GetValueOrDefault("juan@baq.test") == "WAITING" ? "" : null, 15, "WAITING");
+        WaitServer("status WAITING");
+        WaitServer("DISPATCH login juan@baq.test");
         WaitServer("Types/GetTripCancelTypes");
     }
 
