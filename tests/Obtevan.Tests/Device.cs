@@ -103,8 +103,8 @@ public sealed class Device : IDisposable
         return db.Query<T>(sql);
     }
 
-    /// <summary>A fresh phone logs in as Juan Perez of COLOMBIA-BAQ, then waits on Home.</summary>
-    public void LogIn(string password = "juan102")
+    /// <summary>On a fresh phone's Login page: Juan Perez of COLOMBIA-BAQ, with a password.</summary>
+    public void TapLogIn(string password)
     {
         Send("tap COLOMBIA-BAQ");
         Send("type txtEmail juan@baq.test");
@@ -112,11 +112,17 @@ public sealed class Device : IDisposable
         Send("tap btnStart");
     }
 
+    /// <summary>A fresh phone logs in as Juan Perez and is welcomed.</summary>
+    public void LogIn()
+    {
+        TapLogIn("juan102");
+        WaitFor("ALERT Obtevan: Welcome");
+    }
+
     /// <summary>Logged in and on duty at a place in Barranquilla.</summary>
     public void OnDuty()
     {
         LogIn();
-        WaitFor("ALERT Obtevan: Welcome");
         Send("gps 10.98 -74.80");
         Send("tap btnConn");
         WaitServer("status WAITING");
@@ -132,6 +138,24 @@ public sealed class Device : IDisposable
         WaitFor("SOUND", from: from);
         Send("tap btnCounter");
         WaitServer($"trip {id} status ONPICKUP");
+    }
+
+    /// <summary>On To Drive, a street trip goes on the road and to its end.</summary>
+    public void StreetTripDone()
+    {
+        Send("go ServicePage");
+        Send("tap btnNext");
+        WaitServer("trip 0 status ONROAD");
+        Send("tap btnNext");
+        WaitServer("trip 0 status ONDONE");
+    }
+
+    /// <summary>A trip at its end is finished, as the confirm popup asks.</summary>
+    public void Finish()
+    {
+        Send("tap btnNext");
+        WaitShow("POPUP ConfirmPopup");
+        Send("tap btnOk");
     }
 
     public static T Until<T>(Func<T> value, int seconds, string what) where T : class

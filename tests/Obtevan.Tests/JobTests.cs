@@ -27,7 +27,6 @@ public class JobTests
         Assert.Contains("PAGE Login (Login)", screen);
 
         device.LogIn();
-        device.WaitFor("ALERT Obtevan: Welcome");
         device.Quit();
         device.Start();
         Assert.Contains("PAGE Home (MainPage)", device.Show());
@@ -41,7 +40,7 @@ public class JobTests
     public void J2_LogInStoresTheDriverAndGoesHome_AWrongPasswordStoresNothing()
     {
         using var device = new Device();
-        device.LogIn("wrong");
+        device.TapLogIn("wrong");
         device.WaitServer("Driver/GetDriver token refused");
         Thread.Sleep(1000);
         Assert.Empty(device.Rows<AppUserModel>("SELECT * FROM Users"));
@@ -49,7 +48,7 @@ public class JobTests
         Assert.Contains("PAGE Login (Login)", device.Show());
 
         device.LogIn();
-        device.WaitFor("ALERT Obtevan: Welcome, JUAN PEREZ [OK]");
+        Assert.Single(device.Printed("ALERT Obtevan: Welcome, JUAN PEREZ [OK]"));
         Assert.Equal(102, Assert.Single(device.Rows<AppUserModel>("SELECT * FROM Users")).Id);
         device.WaitShow("PAGE Home (MainPage)");
     }
@@ -75,7 +74,6 @@ public class JobTests
     {
         using var device = new Device();
         device.LogIn();
-        device.WaitFor("ALERT Obtevan: Welcome");
         device.Send("gps 10.98 -74.80");
         device.Send("tap btnConn");
         device.WaitServer("DISPATCH login juan@baq.test");
@@ -170,9 +168,7 @@ public class JobTests
         device.Send("tap btnNext");
         device.WaitServer("trip 1001 status ONDONE");
         Assert.Contains("11.1", device.Rows<AppTripModel>("SELECT * FROM Trips WHERE id=1001")[0].GPSEnd);
-        device.Send("tap btnNext");
-        device.WaitShow("POPUP ConfirmPopup");
-        device.Send("tap btnOk");
+        device.Finish();
         string finish = device.WaitServer("Trip/FinishTrip juan@baq.test trip 1001");
         device.WaitServer("trip 1001 status WAITING");
         var trip = device.Rows<AppTripModel>("SELECT * FROM Trips WHERE id=1001")[0];
@@ -219,9 +215,7 @@ public class JobTests
         device.WaitShow("Label lblDistance: 7.");
         device.Send("tap btnNext");
         device.WaitServer("trip 0 status ONDONE");
-        device.Send("tap btnNext");
-        device.WaitShow("POPUP ConfirmPopup");
-        device.Send("tap btnOk");
+        device.Finish();
         device.WaitServer($"Trip/FinishTrip juan@baq.test trip 0 idInDriver {trip.idInDriver} PriceTotal");
         trip = Assert.Single(device.Rows<AppTripModel>("SELECT * FROM Trips"));
         Assert.Equal(("FINISH", true), (trip.Status, trip.Sync));
@@ -262,7 +256,6 @@ public class JobTests
     {
         using var device = new Device();
         device.LogIn();
-        device.WaitFor("ALERT Obtevan: Welcome");
         device.Send("go ProfilePage");
         string screen = device.WaitShow("PAGE Mi Perfil");
         Assert.Contains($"ImageButton ImgUserFace: http://127.0.0.1:{device.HttpPort}/photos/102.jpg", screen);
@@ -279,7 +272,6 @@ public class JobTests
     {
         using var device = new Device();
         device.LogIn();
-        device.WaitFor("ALERT Obtevan: Welcome");
         device.Send("go WebViewPage");
         string token = Gbl.EncryptString($"juan@baq.test;juan102;{DateTime.Now.DayOfYear}");
         device.WaitShow($"WebView WebViewXityKav: http://127.0.0.1:{device.HttpPort}/web/{Convert.ToBase64String(Encoding.UTF8.GetBytes(token))}");
@@ -306,14 +298,8 @@ public class JobTests
     {
         using var device = new Device();
         device.OnDuty();
-        device.Send("go ServicePage");
-        device.Send("tap btnNext");
-        device.WaitServer("trip 0 status ONROAD");
-        device.Send("tap btnNext");
-        device.WaitServer("trip 0 status ONDONE");
-        device.Send("tap btnNext");
-        device.WaitShow("POPUP ConfirmPopup");
-        device.Send("tap btnOk");
+        device.StreetTripDone();
+        device.Finish();
         device.WaitServer("Trip/FinishTrip");
         Device.Until(() => device.Rows<AppTripModel>("SELECT * FROM Trips WHERE Sync=1").FirstOrDefault(), 10, "the trip synced");
 
@@ -350,15 +336,9 @@ public class JobTests
     {
         using var device = new Device();
         device.OnDuty();
-        device.Send("go ServicePage");
-        device.Send("tap btnNext");
-        device.WaitServer("trip 0 status ONROAD");
-        device.Send("tap btnNext");
-        device.WaitServer("trip 0 status ONDONE");
+        device.StreetTripDone();
         device.Server.Stop();
-        device.Send("tap btnNext");
-        device.WaitShow("POPUP ConfirmPopup");
-        device.Send("tap btnOk");
+        device.Finish();
         var trip = Device.Until(() => device.Rows<AppTripModel>("SELECT * FROM Trips WHERE Status='FINISH'").FirstOrDefault(), 10, "the finished trip");
         Assert.False(trip.Sync);
 
