@@ -59,7 +59,7 @@ public class Phone : SynchronizationContext, IDispatcher, IDispatcherProvider
     public bool Run(string line)
     {
         string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length == 0 || words[0].StartsWith('#')) return true;
+        if (words.Length == 0) return true;
         Console.WriteLine("> " + line);
         switch (words[0])
         {

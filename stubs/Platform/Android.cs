@@ -10,8 +10,6 @@ namespace Android.Runtime
     public enum JniHandleOwnership
     {
         DoNotTransfer,
-        TransferLocalRef,
-        TransferGlobalRef,
     }
 }
 
@@ -35,15 +33,9 @@ namespace Android.Content
 
     public class Intent(Context packageContext, Type type)
     {
-        public Context PackageContext { get; } = packageContext;
         public Type Component { get; } = type;
-        public ActivityFlags Flags { get; private set; }
 
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
+        public Intent AddFlags(ActivityFlags flags) => this;
     }
 }
 

@@ -17,7 +17,7 @@ namespace CommunityToolkit.Maui.Views
 {
     public class Popup : ContentView
     {
-        /// <summary>The popups on screen, the newest last.</summary>
+        /// <summary>The popups on screen, the newest last (shown and closed on the UI thread).</summary>
         public static List<Popup> Shown { get; } = new();
 
         readonly TaskCompletionSource<object> result = new();
@@ -28,13 +28,13 @@ namespace CommunityToolkit.Maui.Views
         internal Task<object> Show(Page page)
         {
             Parent = page;
-            lock (Shown) Shown.Add(this);
+            Shown.Add(this);
             return result.Task;
         }
 
         public void Close(object result = null)
         {
-            lock (Shown) Shown.Remove(this);
+            Shown.Remove(this);
             this.result.TrySetResult(result);
         }
     }
