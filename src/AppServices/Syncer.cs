@@ -11,12 +11,9 @@ namespace Obtevan.AppServices;
 /// </summary>
 public static class Syncer
 {
-    private static Thread ThrMain { get; set; }
-
     public static void Start()
     {
-        ThrMain = new Thread(BucleMain) { IsBackground = true };
-        ThrMain.Start();
+        new Thread(BucleMain) { IsBackground = true }.Start();
     }
 
     private static async void BucleMain()
