@@ -37,7 +37,9 @@ public sealed class Device : IDisposable
         }
         File.WriteAllText(Path.Combine(raw, "offices.json"), offices.ToString());
         StartServer();
-        if (start) Start();
+        if (!start) return;
+        Start();
+        WaitShow("PAGE Login (Login)");
     }
 
     public void StartServer()
@@ -112,11 +114,12 @@ public sealed class Device : IDisposable
         Send("tap btnStart");
     }
 
-    /// <summary>A fresh phone logs in as Juan Perez and is welcomed.</summary>
+    /// <summary>A fresh phone logs in as Juan Perez, is welcomed and goes Home.</summary>
     public void LogIn()
     {
         TapLogIn("juan102");
         WaitFor("ALERT Obtevan: Welcome");
+        WaitShow("PAGE Home (MainPage)");
     }
 
     /// <summary>Logged in and on duty at a place in Barranquilla.</summary>
@@ -158,12 +161,13 @@ public sealed class Device : IDisposable
         Send("tap btnOk");
     }
 
+    /// <summary>Waits for a value; a table that the app is making again counts as not yet there.</summary>
     public static T Until<T>(Func<T> value, int seconds, string what) where T : class
     {
         var end = DateTime.Now.AddSeconds(seconds);
-        for (T found = value(); ; found = value())
+        while (true)
         {
-            if (found != null) return found;
+            try { if (value() is T found) return found; } catch (SQLiteException) { }
             if (DateTime.Now > end) throw new TimeoutException("waited for " + what);
             Thread.Sleep(100);
         }

@@ -31,7 +31,7 @@ public class JobTests
         device.Start();
         Assert.Contains("PAGE Home (MainPage)", device.Show());
         // the stored driver's office, COLOMBIA-BAQ, is the only one that reaches this server
-        Assert.Equal(2, device.Logged("Driver/GetDriver juan@baq.test").Count);
+        Device.Until(() => device.Logged("Driver/GetDriver juan@baq.test").Count == 2 ? "" : null, 15, "the driver read again");
         device.Send("tap btnConn");
         device.WaitServer("DISPATCH login juan@baq.test");
     }
@@ -50,7 +50,6 @@ public class JobTests
         device.LogIn();
         Assert.Single(device.Printed("ALERT Obtevan: Welcome, JUAN PEREZ [OK]"));
         Assert.Equal(102, Assert.Single(device.Rows<AppUserModel>("SELECT * FROM Users")).Id);
-        device.WaitShow("PAGE Home (MainPage)");
     }
 
     [Fact]
@@ -156,7 +155,7 @@ public class JobTests
         device.WaitServer("trip 1001 status ONFRONT");
         device.Send("tap btnNext");
         device.WaitServer("trip 1001 status ONROAD");
-        Assert.Contains("10.98", device.Rows<AppTripModel>("SELECT * FROM Trips WHERE id=1001")[0].GPSBegin);
+        Device.Until(() => device.Rows<AppTripModel>("SELECT * FROM Trips WHERE id=1001 AND GPSBegin LIKE '%10.98%'").FirstOrDefault(), 10, "the start stored");
 
         device.Send("gps 11.05 -74.80");
         string first = device.WaitShow("Label lblDistance: 7.");
@@ -167,7 +166,7 @@ public class JobTests
 
         device.Send("tap btnNext");
         device.WaitServer("trip 1001 status ONDONE");
-        Assert.Contains("11.1", device.Rows<AppTripModel>("SELECT * FROM Trips WHERE id=1001")[0].GPSEnd);
+        Device.Until(() => device.Rows<AppTripModel>("SELECT * FROM Trips WHERE id=1001 AND GPSEnd LIKE '%11.1%'").FirstOrDefault(), 10, "the end stored");
         device.Finish();
         string finish = device.WaitServer("Trip/FinishTrip juan@baq.test trip 1001");
         device.WaitServer("trip 1001 status WAITING");
@@ -318,7 +317,8 @@ public class JobTests
         Device.Until(() => device.Rows<AppTripCancelTypeModel>("SELECT * FROM TripCancelTypes").Count == 3 ? "" : null, 10, "the cancel types");
         for (int i = 0; i < 7; i++) device.Send("tap tbiConnStatus");
         device.WaitFor("ALERT Obtevan: TABLES RE-CREATED... [OK]");
-        Assert.Empty(device.Rows<AppTripCancelTypeModel>("SELECT * FROM TripCancelTypes"));
+        // the rebuild goes on after the alert: the table is dropped, then made again, empty
+        Device.Until(() => device.Rows<AppTripCancelTypeModel>("SELECT * FROM TripCancelTypes").Count == 0 ? "" : null, 10, "the cancel types emptied");
         Assert.Single(device.Rows<AppUserModel>("SELECT * FROM Users"));
 
         device.Send("tap btnConn");

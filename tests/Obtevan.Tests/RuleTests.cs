@@ -165,8 +165,8 @@ public class RuleTests
 
         await sqlite.db.ExecuteAsync("UPDATE Trips SET Sync=1");
         new SQLiteHelper().CleanDBData();
-        Device.Until(() => sqlite.db.ExecuteScalarAsync<int>("SELECT count(*) FROM Trips").Result == 0 ? "" : null, 10, "no trips");
-        Assert.Equal(0, await sqlite.db.ExecuteScalarAsync<int>("SELECT count(*) FROM TripHistory"));
+        // the tables are dropped, then made again, empty
+        Device.Until(() => sqlite.db.ExecuteScalarAsync<int>("SELECT (SELECT count(*) FROM Trips) + (SELECT count(*) FROM TripHistory)").GetAwaiter().GetResult() == 0 ? "" : null, 10, "no trips and no history");
     }
 
     [Fact]
