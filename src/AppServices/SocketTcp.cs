@@ -611,21 +611,7 @@ public static class SocketTcp
                 }
                 try
                 {
-
-                    string _Token = await Gbl.GetCurToken();
-
-                    string _jsonTrip = JsonConvert.SerializeObject(Trip.Props);
-                    var _HttpContent = new FormUrlEncodedContent(
-                            new[]
-                            {
-                                   new KeyValuePair<string, string>("pToken", _Token) ,
-                                   new KeyValuePair<string, string>("pTrip", _jsonTrip)
-                            });
-                    string _HttpResponse = await HttpHelper.HttpPostRequest("Trip/FinishTrip", _HttpContent);
-
-                    var objJson = (JsonResponseBasic)JsonHelper.GetObjectByPath(new JsonResponseBasic(), _HttpResponse);
-                    if (objJson.success.Equals("true")) Trip.Props.Sync = true;
-
+                    if (await PostFinishedTrip(Trip.Props)) Trip.Props.Sync = true;
                 }
                 catch (Exception ex)
                 {
@@ -639,6 +625,25 @@ public static class SocketTcp
         {
             Gbl.LogErrorHttp("SocketTcp.SyncFinish.2:" + ex.Message);
         }
+    }
+    /// <summary>
+    /// Sends a finished trip to the server; true once the server has it.
+    /// </summary>
+    public static async Task<bool> PostFinishedTrip(AppTripModel trip)
+    {
+        string _Token = await Gbl.GetCurToken();
+
+        string _jsonTrip = JsonConvert.SerializeObject(trip);
+        var _HttpContent = new FormUrlEncodedContent(
+                new[]
+                {
+                       new KeyValuePair<string, string>("pToken", _Token) ,
+                       new KeyValuePair<string, string>("pTrip", _jsonTrip)
+                });
+        string _HttpResponse = await HttpHelper.HttpPostRequest("Trip/FinishTrip", _HttpContent);
+
+        var objJson = (JsonResponseBasic)JsonHelper.GetObjectByPath(new JsonResponseBasic(), _HttpResponse);
+        return objJson.success.Equals("true");
     }
     public static async Task<AppTripHistoryModel> SetHistory(AppTripModel trip)
     {

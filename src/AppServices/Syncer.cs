@@ -1,7 +1,5 @@
-using Newtonsoft.Json;
 using Obtevan.AppData;
 using Obtevan.AppModel;
-using static Obtevan.AppModel.JsonResponses;
 
 namespace Obtevan.AppServices;
 
@@ -46,16 +44,7 @@ public static class Syncer
         var trips = await sqlite.db.QueryAsync<AppTripModel>(_SQL, AppStatusEnum.FINISH);
         foreach (AppTripModel trip in trips)
         {
-            string _Token = await Gbl.GetCurToken();
-            var _HttpContent = new FormUrlEncodedContent(
-                    new[]
-                    {
-                           new KeyValuePair<string, string>("pToken", _Token) ,
-                           new KeyValuePair<string, string>("pTrip", JsonConvert.SerializeObject(trip))
-                    });
-            string _HttpResponse = await HttpHelper.HttpPostRequest("Trip/FinishTrip", _HttpContent);
-            var objJson = (JsonResponseBasic)JsonHelper.GetObjectByPath(new JsonResponseBasic(), _HttpResponse);
-            if (objJson != null && objJson.success.Equals("true"))
+            if (await SocketTcp.PostFinishedTrip(trip))
             {
                 trip.Sync = true;
                 await data.Save(trip);
