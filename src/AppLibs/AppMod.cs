@@ -30,7 +30,7 @@ public static class AppMod
         }
         catch (Exception exc)
         {
-            result = "JsonToClass: " + exc.Message;
+            Console.WriteLine("JsonToClass: " + exc.Message);
 
         }
         await Task.Run(() =>

@@ -58,9 +58,10 @@ public class AppTripLogic
             Props.PriceTime = Props.FactMin * Gbl.FeeParams.FeeStServPriceMin;
 
             Props.PriceDriver = Props.PriceKm + Props.PriceTime;
-            if (Props.PriceDriver <= Gbl.FeeParams.FeeAppServPriceBase)
+            decimal PriceBase = (Props.id <= 0 ? Gbl.FeeParams.FeeStServPriceBase : Gbl.FeeParams.FeeAppServPriceBase);
+            if (Props.PriceDriver <= PriceBase)
             {
-                Props.PriceDriver = (Props.id <= 0 ? Gbl.FeeParams.FeeStServPriceBase : Gbl.FeeParams.FeeAppServPriceBase);
+                Props.PriceDriver = PriceBase;
             }
 
             Props.PriceDrivNet = Props.PriceDriver + Props.PriceSurcharge + Props.PriceDrivTip + Props.PriceDrivBonus + secAdd;
@@ -95,9 +96,9 @@ public class AppTripLogic
                 else
                 {
                     Location location = await Geolocation.Default.GetLastKnownLocationAsync();
-                    if (location != null)
+                    AppLatLonModel LatLon = (AppLatLonModel)await AppLibs.AppMod.JsonToClass(Props.GPSEnd, typeof(AppLatLonModel));
+                    if (location != null && LatLon != null)
                     {
-                        AppLatLonModel LatLon = (AppLatLonModel)await AppLibs.AppMod.JsonToClass(Props.GPSEnd, typeof(AppLatLonModel));
                         var meters = (decimal)Location.CalculateDistance(new (LatLon.Lat, LatLon.Lng), location,DistanceUnits.Kilometers);                        
                         decimal distPesos = 0.025M;
                         if (meters <= distPesos) { Props.PriceClientNet = Props.GuestPriceClientNet; }

@@ -84,11 +84,11 @@ public static class Gbl
         try
         {
             string filename = Path.Combine(FileSystem.Current.AppDataDirectory, "ObtevanLog.txt");
-            using (FileStream outputStream = File.OpenWrite(filename))
+            using (FileStream outputStream = new FileStream(filename, FileMode.Append))
             {
                 using (StreamWriter streamWriter = new StreamWriter(outputStream))
                 {
-                    await streamWriter.WriteAsync(Msg);
+                    await streamWriter.WriteLineAsync(Msg);
 
                     await Task.Run(() =>
                     {
@@ -245,7 +245,8 @@ public static class Gbl
         }
         catch (Exception exc)
         {
-            return exc.Message;
+            // No token: the server refuses the call
+            return "";
         }
     }
 

@@ -4,6 +4,8 @@ public static class TaxiMeter
 {
     public static bool IsRunning = false;
     private static bool swRun = false;    
+    // The number of the meter's current run: a loop of an earlier run stops after the lap it is on
+    private static int Run = 0;
 
     public static DateTime TimeBegin { get; set; } = DateTime.Now;
     public static DateTime TimeEnd { get; set; } = DateTime.Now;
@@ -55,9 +57,10 @@ public static class TaxiMeter
             TimeBegin = DateTime.Now;
             TimeEnd = DateTime.Now;
             swRun = true;
+            int run = ++Run;
                         
             ThrMain = null;
-            ThrMain = new Thread(BucleMain);
+            ThrMain = new Thread(() => BucleMain(run));
             ThrMain.Start();
 
             await Task.Run(() =>
@@ -87,21 +90,21 @@ public static class TaxiMeter
         }
     }
 
-    private static async void BucleMain()
+    private static async void BucleMain(int run)
     {
         try
         {
             IsRunning = true;
-            while (swRun)
+            while (swRun && run == Run)
             {
                 await Task.Delay(1000);
                 await CalcSpaceTime();                
             }
-            IsRunning = false;
+            if (run == Run) IsRunning = false;
         }
         catch (Exception exc)
         {
-            if (swRun) { BucleMain(); } 
+            if (swRun && run == Run) { BucleMain(run); } 
         }
     }
 
@@ -135,9 +138,9 @@ public static class TaxiMeter
         {
             // Handle permission exception
         }
-        catch (Exception)
+        catch (Exception exc)
         {
-            // Unable to get location
+            Gbl.LogErrorHttp("TaxiMeter.CalcSpaceTime:" + exc.Message);
         }
     }
 

@@ -5,6 +5,7 @@ using static Obtevan.AppModel.JsonResponses;
 using Newtonsoft.Json;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 
 namespace Obtevan.AppServices;
 public static class SocketTcp
@@ -183,6 +184,8 @@ public static class SocketTcp
             OnStatusOnChange(new StatusOnChangeEventArgs { Status = "Stopping..." });
             OnStopListening();
             SwRun = false;
+            ThrMain = null;
+            SockClient?.Close();
             SockClient = null;
             await SetStatus("NONE");
             ConnSt.OnLine = false;
@@ -200,6 +203,7 @@ public static class SocketTcp
     }
     private static async void BucleMain()
     {
+        TcpClient Client = null;
         try
         {
             ConnSt.OnLine = false;
@@ -210,7 +214,7 @@ public static class SocketTcp
             Login.Pw = Gbl.User.Password;
 
             string _Msg = "[LOGIN]" + Login.ToString();
-            SockClient = new TcpClient(RemoteEp.Address.ToString(), RemoteEp.Port);
+            Client = SockClient = new TcpClient(RemoteEp.Address.ToString(), RemoteEp.Port);
 
             Byte[] DataToSend = System.Text.Encoding.ASCII.GetBytes(_Msg);
             SockClient.Client.Send(DataToSend);
@@ -219,20 +223,31 @@ public static class SocketTcp
             {
                 Byte[] DataReceived = new Byte[1024];
                 int RecCnt = SockClient.Client.Receive(DataReceived);
+                // A message longer than the buffer is read whole
+                while (RecCnt > 0 && SockClient.Available > 0)
+                {
+                    Array.Resize(ref DataReceived, RecCnt + SockClient.Available);
+                    RecCnt += SockClient.Client.Receive(DataReceived, RecCnt, DataReceived.Length - RecCnt, SocketFlags.None);
+                }
                 String DataAsASCII = System.Text.Encoding.UTF8.GetString(DataReceived, 0, RecCnt);
 
                 if (String.IsNullOrEmpty(DataAsASCII)) break;
 
-                await ManageDataReceived(DataAsASCII);
+                // Messages that arrived together are handled one by one, each from its tag
+                foreach (string Msg in Regex.Split(DataAsASCII, @"(?=\[(?:GPS|MSG|VIEWTRIP|CANCELTRIP|ACK)\])"))
+                    if (Msg != "") await ManageDataReceived(Msg);
             }
         }
         catch (Exception ex)
         {
-            Gbl.LogErrorHttp("SocketTcp.BucleMain:" + ex.Message);
+            // Stop closes the socket under the receive: no error then
+            if (SwRun) Gbl.LogErrorHttp("SocketTcp.BucleMain:" + ex.Message);
             await Task.Delay(5000);
         }
         finally
         {
+            // Each connection is closed before the next one is made
+            Client?.Close();
             if (SwRun)
             {
                 await Task.Delay(5000);
@@ -357,7 +372,7 @@ public static class SocketTcp
             if (list.Count > 0)
             {
                 sw = false;
-                await ManageTrip(list[0].id.ToString());
+                await ManageTripGet(list[0].id.ToString());
             }
             await Task.Run(() => true);
         }
@@ -481,8 +496,9 @@ public static class SocketTcp
             await SendAckTripCancel(data);
 
             var audioManager = Plugin.Maui.Audio.AudioManager.Current;
-            var sfxStream = await FileSystem.OpenAppPackageFileAsync("slotmachine_alert.wav");
+            using var sfxStream = await FileSystem.OpenAppPackageFileAsync("slotmachine_alert.wav");
             var player = audioManager.CreatePlayer(sfxStream);
+            player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();
         }
         catch (Exception ex)

@@ -1,9 +1,10 @@
 // Stand-in for Plugin.Maui.Audio (not served here): the phone has no speaker, so a player that is
-// played prints "SOUND n bytes" with the size of the sound it was given.
+// played prints "SOUND n bytes" with the size of the sound it was given, and its playback has ended.
 namespace Plugin.Maui.Audio;
 
-public interface IAudioPlayer
+public interface IAudioPlayer : IDisposable
 {
+    event EventHandler PlaybackEnded;
     void Play();
 }
 
@@ -25,6 +26,16 @@ public class AudioManager : IAudioManager
 
     class AudioPlayer(long bytes) : IAudioPlayer
     {
-        public void Play() => Console.WriteLine($"SOUND {bytes} bytes");
+        public event EventHandler PlaybackEnded;
+
+        public void Play()
+        {
+            Console.WriteLine($"SOUND {bytes} bytes");
+            PlaybackEnded?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Dispose()
+        {
+        }
     }
 }

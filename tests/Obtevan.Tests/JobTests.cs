@@ -84,6 +84,8 @@ public class JobTests
 
         device.Send("tap btnConn");
         device.WaitServer("status NONE");
+        // off duty, the dispatch connection is closed
+        device.WaitServer("DISPATCH gone juan@baq.test");
         Assert.Equal("NONE", device.Server.Statuses["juan@baq.test"]);
         device.WaitShow("TOOLBAR tbiConnStatus: hibernate.png");
     }
@@ -97,6 +99,12 @@ public class JobTests
         device.WaitServer("DISPATCH juan@baq.test sent [MSGACK]7");
         Assert.Equal("Hola", Assert.Single(device.Rows<AppMessageModel>("SELECT * FROM Messages WHERE id=7")).Message);
         device.WaitShow("Item lstMessages: Hola");
+
+        // a message longer than one receive is stored whole
+        string text = new string('x', 1100);
+        device.Server.Command("msg 8 " + text);
+        device.WaitServer("DISPATCH juan@baq.test sent [MSGACK]8");
+        Assert.Equal(text, Assert.Single(device.Rows<AppMessageModel>("SELECT * FROM Messages WHERE id=8")).Message);
     }
 
     [Fact]
@@ -129,6 +137,13 @@ public class JobTests
         device.WaitServer("trip 1001 status ONPICKUP");
         Assert.Single(device.Rows<AppTripModel>("SELECT * FROM Trips WHERE id=1001"));
         device.WaitShow("Label lblTrip: 1001");
+
+        // the phone starts again: on duty, the trip it holds is taken up again
+        device.Quit();
+        device.Start();
+        Device.Until(() => device.Logged("Driver/GetDriver juan@baq.test").Count == 2 ? "" : null, 15, "the driver read again");
+        device.Send("tap btnConn");
+        Device.Until(() => device.Logged("trip 1001 status ONPICKUP").Count == 2 ? "" : null, 15, "the trip taken up again");
     }
 
     [Fact]

@@ -68,6 +68,28 @@ public class RuleTests
         Assert.Equal(7000, (await Meter(5, 1, 21)).Props.PriceTotal);
         Gbl.FeeParams.HoliDayToday = true;
         Assert.Equal(8000, (await Meter(0, 1, 12)).Props.PriceTotal);
+        // a street base above the dispatched one holds for a street trip priced between them
+        Gbl.FeeParams.HoliDayToday = false;
+        Gbl.FeeParams.FeeStServPriceBase = 8000;
+        Assert.Equal(8000, (await Meter(0, 7.5M, 12)).Props.PriceTotal);
+    }
+
+    [Fact]
+    public async Task TaxiMeter_StartedRightAfterAStopRunsOneLoop()
+    {
+        int laps = 0;
+        EventHandler lap = (sender, e) => Interlocked.Increment(ref laps);
+        TaxiMeter.Start();
+        Device.Until(() => TaxiMeter.IsRunning ? "" : null, 10, "the meter");
+        TaxiMeter.Stop();
+        TaxiMeter.Start();
+        TaxiMeter.GotLap += lap;
+        await Task.Delay(4000);
+        TaxiMeter.GotLap -= lap;
+        TaxiMeter.Stop();
+        Device.Until(() => TaxiMeter.IsRunning ? null : "", 10, "the meter stopped");
+        // a lap a second; two loops would make twice as many
+        Assert.InRange(laps, 1, 6);
     }
 
     [Fact]
