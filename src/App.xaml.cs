@@ -1,5 +1,6 @@
 using System;
 using Obtevan.AppData;
+using Obtevan.AppModel;
 using Obtevan.AppServices;
 using Microsoft.Maui.Controls;
 using Obtevan.Platforms.Android;
@@ -13,7 +14,7 @@ public partial class App : Application
 
     public App(IAppService appService)
     {
-        // Any exception is swallowed, and steps after the failing one are skipped.
+        // An exception is written to the log file, and the shell still opens after a failed step.
         try
         {
             _appService = appService;
@@ -31,9 +32,11 @@ public partial class App : Application
             // Show shell
             MainPage = new AppShell(_appService);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Ignore
+            // No office is chosen yet, so the log is the phone's file
+            Gbl.LogErrorFile("App.App:" + ex.Message);
+            MainPage ??= new AppShell(_appService);
         }
     }
 }

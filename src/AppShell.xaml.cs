@@ -178,12 +178,15 @@ public partial class AppShell : Shell
                     await Task.Delay(1000);
             }
         }
-        catch (Exception) { }
+        catch (Exception ex)
+        {
+            Gbl.LogErrorHttp("AppShell.CheckLog:" + ex.Message);
+        }
         finally
         {
             // Runs even when the login check throws, so the socket is always set up, using
-            // whatever office id the user holds at that point.
-            MauiProgram.SetServer(Gbl.User.OfficeId);
+            // whatever office id the user holds at that point (with no user, the stored one's).
+            if (Gbl.User != null) MauiProgram.SetServer(Gbl.User.OfficeId);
             await SetSocket();
         }
     }
@@ -198,6 +201,9 @@ public partial class AppShell : Shell
             SocketTcp.CheckedConnStatus += CheckedConnStatus;
             await Task.Run(() => true);
         }
-        catch (Exception) { }
+        catch (Exception ex)
+        {
+            Gbl.LogErrorHttp("AppShell.SetSocket:" + ex.Message);
+        }
     }
 }

@@ -50,8 +50,9 @@ namespace Obtevan
                 btnStart.IsEnabled = false;
 
                 var audio = Plugin.Maui.Audio.AudioManager.Current;
-                var soundStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+                using var soundStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
                 var playertyping = audio.CreatePlayer(soundStream);
+                playertyping.PlaybackEnded += (sender, e) => playertyping.Dispose();
                 playertyping.Play();
 
                 Gbl.User.Email = txtEmail.Text.Trim();
@@ -90,7 +91,7 @@ namespace Obtevan
                 btnStart.IsEnabled = true;
                 // Runs on every exit, including the early returns and caught exceptions, but shows
                 // the alert and opens the main page only when the server read left a positive Id.
-                if (Gbl.User.Id > 0)
+                if (Gbl.User?.Id > 0)
                 {
                     await DisplayAlert("Obtevan", resp, "OK");
                     await Shell.Current.GoToAsync("//MainPage");
@@ -108,8 +109,9 @@ namespace Obtevan
                 btnForget.IsEnabled = false;
 
                 var audio = Plugin.Maui.Audio.AudioManager.Current;
-                var soundStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+                using var soundStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
                 var playertyping = audio.CreatePlayer(soundStream);
+                playertyping.PlaybackEnded += (sender, e) => playertyping.Dispose();
                 playertyping.Play();
 
                 Gbl.User.Email = txtEmail.Text.Trim();

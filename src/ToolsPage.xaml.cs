@@ -20,13 +20,13 @@ public partial class ToolsPage : ContentPage
     {
         try
         {
-            // The alert is shown only after CleanDBData returns; if it throws, the user sees no
-            // message at all.
+            // The alert is shown only after CleanDBData returns; CleanDBData logs its own errors.
             sqlite.CleanDBData();
             await DisplayAlert("Obtevan", "Listo...", "OK");
         }
         catch (Exception ex)
         {
+            Gbl.LogErrorHttp("ToolsPage.CleanDBClicked:" + ex.Message);
         }
     }
 }

@@ -17,19 +17,19 @@ public partial class WebViewPage : ContentPage
     {
         try
         {
-            // Runs from the constructor as async void, so the page can appear before Source is set
-            // and any failure only reaches the console.
+            // Runs from the constructor as async void, so the page can appear before Source is set;
+            // a failure is sent to the server's log.
             var vCurToken = await Gbl.GetCurToken();
-            // The token is Base64-encoded so it can sit in a single URL path segment; standard
-            // Base64 may still contain '/' or '+', which would split or alter the path.
-            var vTokenConvert = Convert.ToBase64String(Encoding.UTF8.GetBytes(vCurToken));
+            // The token is Base64-encoded so it can sit in a single URL path segment; its '/', '+'
+            // and '=' are escaped, so they neither split nor alter the path.
+            var vTokenConvert = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(vCurToken)));
 
             var vUrl = AppConfigModel.UrlWeb + @"/" + vTokenConvert;
             WebViewXityKav.Source = vUrl;
         }
         catch (Exception ex)
         {
-            System.Console.WriteLine(ex.Message);
+            Gbl.LogErrorHttp("WebViewPage.LoadPage:" + ex.Message);
         }
     }
 
@@ -38,11 +38,11 @@ public partial class WebViewPage : ContentPage
         try
         {
             var vAudioManager = AudioManager.Current;
-            // A new player is created from the packaged sound on every tap; the click plays before
-            // navigation, and any error skips navigation too.
-            var vClickPlayer = vAudioManager.CreatePlayer(
-                await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav")
-            );
+            // A new player is created from the packaged sound on every tap, and released when the
+            // click has played; the click plays before navigation, and any error skips navigation too.
+            using var vClickSound = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            var vClickPlayer = vAudioManager.CreatePlayer(vClickSound);
+            vClickPlayer.PlaybackEnded += (sender, e) => vClickPlayer.Dispose();
             vClickPlayer.Play();
 
             // Does nothing when the web view has no history to go back to.
@@ -61,9 +61,9 @@ public partial class WebViewPage : ContentPage
         try
         {
             var vAudioManager = AudioManager.Current;
-            var vClickPlayer = vAudioManager.CreatePlayer(
-                await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav")
-            );
+            using var vClickSound = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            var vClickPlayer = vAudioManager.CreatePlayer(vClickSound);
+            vClickPlayer.PlaybackEnded += (sender, e) => vClickPlayer.Dispose();
             vClickPlayer.Play();
 
             WebViewXityKav.Reload();
@@ -81,9 +81,9 @@ public partial class WebViewPage : ContentPage
         try
         {
             var vAudioManager = AudioManager.Current;
-            var vClickPlayer = vAudioManager.CreatePlayer(
-                await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav")
-            );
+            using var vClickSound = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            var vClickPlayer = vAudioManager.CreatePlayer(vClickSound);
+            vClickPlayer.PlaybackEnded += (sender, e) => vClickPlayer.Dispose();
             vClickPlayer.Play();
 
             WebViewXityKav.GoForward();

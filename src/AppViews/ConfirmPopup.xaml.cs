@@ -47,6 +47,8 @@ public partial class ConfirmPopup : Popup
             // it cannot be dismissed by tapping outside.
             audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
             var player = audioManager.CreatePlayer(audioStream);
+            audioStream.Dispose();
+            player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();
             // Play does not wait for the click to finish, so the popup closes while the sound is
             // still playing.
@@ -69,6 +71,8 @@ public partial class ConfirmPopup : Popup
             Stream audioStream;
             audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
             var player = audioManager.CreatePlayer(audioStream);
+            audioStream.Dispose();
+            player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();
             Close(true);
         }

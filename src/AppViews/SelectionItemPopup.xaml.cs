@@ -52,8 +52,9 @@ public partial class SelectionItemPopup : Popup
             IAudioManager audioManager = AudioManager.Current;
             // The click sound plays before Close; a failure to open the sound file skips Close,
             // and the error is only logged.
-            var audioStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            using var audioStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
             var player = audioManager.CreatePlayer(audioStream);
+            player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();
 
             //---Close popup without value
@@ -70,8 +71,9 @@ public partial class SelectionItemPopup : Popup
         try
         {
             IAudioManager audioManager = AudioManager.Current;
-            var audioStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            using var audioStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
             var player = audioManager.CreatePlayer(audioStream);
+            player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();
 
             //---Close popup with value

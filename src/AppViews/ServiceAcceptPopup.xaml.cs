@@ -61,12 +61,17 @@ public partial class ServiceAcceptPopup : Popup
                 btnCounter.Text = "OK (" + i.ToString("0#") + ")";
                 switch (i)
                 {
-                    // A new player opens the chime file each time, at 15, 10 and 5.
+                    // A new player opens the chime file each time, at 15, 10 and 5, and is released
+                    // when the chime has played.
                     case 5:
                     case 10:
                     case 15:
-                        var player = AudioManager.Current.CreatePlayer(await FileSystem.OpenAppPackageFileAsync("dingdong_airplane.wav"));
-                        player.Play();
+                        using (var chime = await FileSystem.OpenAppPackageFileAsync("dingdong_airplane.wav"))
+                        {
+                            var player = AudioManager.Current.CreatePlayer(chime);
+                            player.PlaybackEnded += (sender, e) => player.Dispose();
+                            player.Play();
+                        }
                         break;
                     default:
                         break;

@@ -288,7 +288,8 @@ public class JobTests
         device.LogIn();
         device.Send("go WebViewPage");
         string token = Gbl.EncryptString($"juan@baq.test;juan102;{DateTime.Now.DayOfYear}");
-        device.WaitShow($"WebView WebViewXityKav: http://127.0.0.1:{device.HttpPort}/web/{Convert.ToBase64String(Encoding.UTF8.GetBytes(token))}");
+        // its Base64 escaped, as one part of the path
+        device.WaitShow($"WebView WebViewXityKav: http://127.0.0.1:{device.HttpPort}/web/{Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(token)))}");
         device.Send("tap btnBack");
         device.Send("tap btnRefresh");
         device.Send("tap btnForward");
