@@ -141,17 +141,17 @@ public partial class AppShell : Shell
         try
         {
             bool sw = false;
-            bool is_logged = await Gbl.User_.IsLogged();
+            bool is_logged = await Gbl.UserData.IsLogged();
             if (!is_logged)
                 sw = true;
             else
             {
-                await Gbl.User_.ReadFromServer();
+                await Gbl.UserData.ReadFromServer();
                 if (Gbl.User != null)
                 {
                     if (Gbl.User.Id > 0)
                     {
-                        string res = await Gbl.User_.Save(Gbl.User);
+                        string res = await Gbl.UserData.Save(Gbl.User);
 
                         // Save returns text: anything that is not a number, or a number of zero or
                         // less, counts as a failed save.

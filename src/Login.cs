@@ -60,7 +60,7 @@ namespace Obtevan
 
                 // Takes no arguments, so the email and password set just above must already be on
                 // Gbl.User.
-                await Gbl.User_.ReadFromServer();
+                await Gbl.UserData.ReadFromServer();
 
                 if (Gbl.User == null)
                 {
@@ -74,7 +74,7 @@ namespace Obtevan
                     return;
                 }
 
-                resp = await Gbl.User_.Save(Gbl.User);
+                resp = await Gbl.UserData.Save(Gbl.User);
                 // Save's result counts as success only when it is numeric; otherwise its own text
                 // is what the alert shows.
                 if (Microsoft.VisualBasic.Information.IsNumeric(resp))
@@ -120,7 +120,7 @@ namespace Obtevan
 
                 if (Gbl.IsValidEmail(Gbl.User.Email))
                 {
-                    await Gbl.User_.ResetPwFromServer();
+                    await Gbl.UserData.ResetPwFromServer();
                     await DisplayAlert("Obtevan", "De 1 a 5 minutos recibira su clave por este mismo correo.", "OK");
                 }
                 else

@@ -6,13 +6,13 @@ namespace Obtevan.AppLibs;
 public static class AppMod
 {
 
-    public static bool IsNumeric(string abc)
+    public static bool IsNumeric(string text)
     {
         bool response = false;
         try
         {
             long lon = 0;
-            response = long.TryParse(abc, out lon);
+            response = long.TryParse(text, out lon);
         }
         catch (Exception se)
         {
@@ -60,18 +60,18 @@ public static class AppMod
         try
         {
             Object srcObj = pObjSrc;
-            PropertyInfo[] arrayPIDriver = srcObj.GetType().GetProperties();
+            PropertyInfo[] srcProps = srcObj.GetType().GetProperties();
             Object destObj = pObjDest;
-            PropertyInfo[] arrayPIClient = destObj.GetType().GetProperties();
-            foreach (PropertyInfo piD in arrayPIDriver)
+            PropertyInfo[] destProps = destObj.GetType().GetProperties();
+            foreach (PropertyInfo srcProp in srcProps)
             {
-                foreach (PropertyInfo piC in arrayPIClient)
+                foreach (PropertyInfo destProp in destProps)
                 {
-                    if (piD.Name == piC.Name && piD.PropertyType.Name == piC.PropertyType.Name)
+                    if (srcProp.Name == destProp.Name && srcProp.PropertyType.Name == destProp.PropertyType.Name)
                     {
                         try
                         {
-                            piC.SetValue(destObj, piD.GetValue(srcObj, null), null);
+                            destProp.SetValue(destObj, srcProp.GetValue(srcObj, null), null);
                         }
                         catch (Exception exc)
                         {
@@ -87,7 +87,7 @@ public static class AppMod
         }
     }
 
-    public static long TickToSeconds(long pSecs)
+    public static long SecondsToTicks(long pSecs)
     {
         long resp = 0;
         try

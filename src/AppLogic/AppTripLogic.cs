@@ -34,10 +34,10 @@ public class AppTripLogic
                 bool HoliDay = Gbl.FeeParams.HoliDayToday;
                 if (!HoliDay) 
                 { 
-                    TimeOnly fecF = new (this.Props.BookingDateTime.Hour, this.Props.BookingDateTime.Minute, this.Props.BookingDateTime.Second);
-                    TimeOnly fecI = TimeOnly.Parse(Gbl.FeeParams.FeeSurchargeBegin);
-                    TimeOnly fecE = TimeOnly.Parse(Gbl.FeeParams.FeeSurchargeEnd);
-                    if (fecF >= fecI || fecF <= fecE) { HoliDay = true; }                    
+                    TimeOnly bookingTime = new (this.Props.BookingDateTime.Hour, this.Props.BookingDateTime.Minute, this.Props.BookingDateTime.Second);
+                    TimeOnly surchargeBegin = TimeOnly.Parse(Gbl.FeeParams.FeeSurchargeBegin);
+                    TimeOnly surchargeEnd = TimeOnly.Parse(Gbl.FeeParams.FeeSurchargeEnd);
+                    if (bookingTime >= surchargeBegin || bookingTime <= surchargeEnd) { HoliDay = true; }                    
                 }
                 Props.PriceSurcharge = HoliDay ? Gbl.FeeParams.FeePriceSurcharge : 0;
             }
@@ -99,9 +99,9 @@ public class AppTripLogic
                     AppLatLonModel LatLon = (AppLatLonModel)await AppLibs.AppMod.JsonToClass(Props.GPSEnd, typeof(AppLatLonModel));
                     if (location != null && LatLon != null)
                     {
-                        var meters = (decimal)Location.CalculateDistance(new (LatLon.Lat, LatLon.Lng), location,DistanceUnits.Kilometers);                        
-                        decimal distPesos = 0.025M;
-                        if (meters <= distPesos) { Props.PriceClientNet = Props.GuestPriceClientNet; }
+                        var km = (decimal)Location.CalculateDistance(new (LatLon.Lat, LatLon.Lng), location,DistanceUnits.Kilometers);                        
+                        decimal nearKm = 0.025M;
+                        if (km <= nearKm) { Props.PriceClientNet = Props.GuestPriceClientNet; }
                     }
                     
                 }

@@ -9,7 +9,7 @@ public static class Gbl
     public static INotificationManagerService notificationManager { get; set; }
 
     public static AppUserModel User { get; set; } = new();
-    public static AppData.AppUserData User_ { get; set; } = new();    
+    public static AppData.AppUserData UserData { get; set; } = new();    
 
     public static List<AppTripCancelTypeModel> TripCancelTypes { get; set; } = new();
 
@@ -178,7 +178,7 @@ public static class Gbl
         return sw;
     }
 
-    // encripasKey debe tener 32 carateres
+    // CryptoKey debe tener 32 caracteres
     # pragma warning disable CA1416
     public static string EncryptString(string plainInput)
     {
@@ -239,7 +239,7 @@ public static class Gbl
     {
         try
         {
-            if (User.Id > 0) { User = await User_.Read(); }
+            if (User.Id > 0) { User = await UserData.Read(); }
             var DayOfYear = DateTime.Now.DayOfYear;
             return EncryptString("" + User.Email + ";" + User.Password + ";" + DayOfYear + "");
         }

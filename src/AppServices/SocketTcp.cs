@@ -147,7 +147,7 @@ public static class SocketTcp
 
 
             SwChanging = true;
-            Gbl.User = await Gbl.User_.Read();
+            Gbl.User = await Gbl.UserData.Read();
             if (Gbl.User.Id > 0)
             {
                 await ManageFeeGet();
@@ -229,12 +229,12 @@ public static class SocketTcp
                     Array.Resize(ref DataReceived, RecCnt + SockClient.Available);
                     RecCnt += SockClient.Client.Receive(DataReceived, RecCnt, DataReceived.Length - RecCnt, SocketFlags.None);
                 }
-                String DataAsASCII = System.Text.Encoding.UTF8.GetString(DataReceived, 0, RecCnt);
+                String DataAsText = System.Text.Encoding.UTF8.GetString(DataReceived, 0, RecCnt);
 
-                if (String.IsNullOrEmpty(DataAsASCII)) break;
+                if (String.IsNullOrEmpty(DataAsText)) break;
 
                 // Messages that arrived together are handled one by one, each from its tag
-                foreach (string Msg in Regex.Split(DataAsASCII, @"(?=\[(?:GPS|MSG|VIEWTRIP|CANCELTRIP|ACK)\])"))
+                foreach (string Msg in Regex.Split(DataAsText, @"(?=\[(?:GPS|MSG|VIEWTRIP|CANCELTRIP|ACK)\])"))
                     if (Msg != "") await ManageDataReceived(Msg);
             }
         }

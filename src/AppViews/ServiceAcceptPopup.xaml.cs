@@ -86,12 +86,12 @@ public partial class ServiceAcceptPopup : Popup
     {
         try
         {
-            PlayClick();
+            LogAccepted();
             sw = true;
         }
         catch (Exception) { }
     }
-    private async void PlayClick()
+    private async void LogAccepted()
     {
         try
         {
