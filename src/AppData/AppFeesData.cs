@@ -22,9 +22,8 @@ public class AppFeesData
             // Only the row with id 1 is looked up, so Save updates instead of inserting once that
             // row exists.
             string sql = "SELECT * FROM Fees WHERE id='1';";
-            List<AppFeesModel> t = new List<AppFeesModel>();
             int z = 0;
-            t = await sqlite.db.QueryAsync<AppFeesModel>(sql);
+            List<AppFeesModel> t = await sqlite.db.QueryAsync<AppFeesModel>(sql);
             if (t.Count <= 0)
             {
                 z = await sqlite.db.InsertAsync(obj);
@@ -48,8 +47,7 @@ public class AppFeesData
         try
         {
             string sql = "SELECT * FROM Fees LIMIT 1;";
-            List<AppFeesModel> t = new List<AppFeesModel>();
-            t = await sqlite.db.QueryAsync<AppFeesModel>(sql);
+            List<AppFeesModel> t = await sqlite.db.QueryAsync<AppFeesModel>(sql);
             obj = t[0];
             // Stored values are divided by 100 on every Read, so saving an object that came from
             // Read stores the smaller values.

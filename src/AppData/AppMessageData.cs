@@ -22,9 +22,8 @@ class AppMessageData
         {
             // Decides insert or update by whether a row with this id already exists.
             string sql = $"SELECT * FROM Messages WHERE id='{obj.id}';";
-            List<AppMessageModel> t = new List<AppMessageModel>();
             int z = 0;
-            t = await sqlite.db.QueryAsync<AppMessageModel>(sql);
+            List<AppMessageModel> t = await sqlite.db.QueryAsync<AppMessageModel>(sql);
             if (t.Count <= 0)
             {
                 z = await sqlite.db.InsertAsync(obj);
@@ -49,8 +48,7 @@ class AppMessageData
         {
             string sql = $"SELECT * FROM Messages WHERE id='{id}';";
 
-            List<AppMessageModel> t = new List<AppMessageModel>();
-            t=await sqlite.db.QueryAsync<AppMessageModel>(sql);
+            List<AppMessageModel> t = await sqlite.db.QueryAsync<AppMessageModel>(sql);
             // With no matching row this throws, the error is logged and an empty model is
             // returned.
             obj = t[0];

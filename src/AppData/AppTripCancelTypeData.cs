@@ -21,9 +21,8 @@ public class AppTripCancelTypeData
         {
             // An existing Id means update, so saving the same list again adds no duplicate rows.
             string sql = $"SELECT * FROM TripCancelTypes WHERE Id='{obj.Id}';";
-            List<AppTripCancelTypeModel> t = new List<AppTripCancelTypeModel>();
             int z = 0;
-            t = await sqlite.db.QueryAsync<AppTripCancelTypeModel>(sql);
+            List<AppTripCancelTypeModel> t = await sqlite.db.QueryAsync<AppTripCancelTypeModel>(sql);
             if (t.Count <= 0)
             {
                 z = await sqlite.db.InsertAsync(obj);

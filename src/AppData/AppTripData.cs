@@ -22,8 +22,7 @@ public class AppTripData
 
             // The same value is matched against both ids, so either kind of id finds the trip.
             string sql = "SELECT * FROM Trips WHERE id=? OR idInDriver=?";
-            List<AppTripModel> t = new List<AppTripModel>();
-            t = await sqlite.db.QueryAsync<AppTripModel>(sql, id, id);
+            List<AppTripModel> t = await sqlite.db.QueryAsync<AppTripModel>(sql, id, id);
             if (t.Count > 0)
             {
                 trip = t[0];
@@ -54,9 +53,8 @@ public class AppTripData
                 sql = "SELECT * FROM Trips WHERE idInDriver=?";
                 args = new object[] { obj.idInDriver };
             }
-            List<AppTripModel> t = new List<AppTripModel>();
             int z = 0;
-            t = await sqlite.db.QueryAsync<AppTripModel>(sql, args);
+            List<AppTripModel> t = await sqlite.db.QueryAsync<AppTripModel>(sql, args);
             if (t.Count <= 0)
             {
                 z = await sqlite.db.InsertAsync(obj);

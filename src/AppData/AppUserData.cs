@@ -21,8 +21,7 @@ public class AppUserData
             // Only the first Users row counts, since Save keeps a single row.
             string sql = "SELECT * FROM Users Limit 1;";
 
-            List<AppUserModel> t = new List<AppUserModel>();
-            t = await sqlite.db.QueryAsync<AppUserModel>(sql);
+            List<AppUserModel> t = await sqlite.db.QueryAsync<AppUserModel>(sql);
             if (t.Count <= 0)
             {
                 return false;
@@ -128,8 +127,7 @@ public class AppUserData
         try
         {
             string sql = "SELECT * FROM Users Limit 1;";
-            List<AppUserModel> t = new List<AppUserModel>();
-            t = await sqlite.db.QueryAsync<AppUserModel>(sql);
+            List<AppUserModel> t = await sqlite.db.QueryAsync<AppUserModel>(sql);
             // With no rows this throws, the error is logged and an empty user is returned.
             User = t[0];
             if(User == null)
@@ -151,9 +149,8 @@ public class AppUserData
         try
         {
             string sql = $"SELECT * FROM Users WHERE Id='{obj.Id}'";
-            List<AppUserModel> t = new List<AppUserModel>();
             int z = 0;
-            t = await sqlite.db.QueryAsync<AppUserModel>(sql);
+            List<AppUserModel> t = await sqlite.db.QueryAsync<AppUserModel>(sql);
             // A different driver id clears every stored user first, so the table holds one account
             // only.
             if (t.Count <= 0)

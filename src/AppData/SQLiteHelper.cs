@@ -92,8 +92,7 @@ public class SQLiteHelper
             db = new SQLiteAsyncConnection(DatabasePath, Flags, true);
             // Trips are only wiped when none are still waiting to sync.
             string sql = "SELECT autoid FROM Trips WHERE Sync=false;";
-            List<AppTripModel> t = new List<AppTripModel>();
-            t = await db.QueryAsync<AppTripModel>(sql);
+            List<AppTripModel> t = await db.QueryAsync<AppTripModel>(sql);
             if (t.Count <= 0)
             {
                 // History is cleared along with trips so no entries are left for trips that are

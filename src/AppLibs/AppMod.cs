@@ -11,8 +11,7 @@ public static class AppMod
         bool response = false;
         try
         {
-            long lon = 0;
-            response = long.TryParse(text, out lon);
+            response = long.TryParse(text, out _);
         }
         catch (Exception se)
         {
@@ -25,8 +24,7 @@ public static class AppMod
         object result = null;
         try
         {
-            object obj = JsonConvert.DeserializeObject(strJson, mType);
-            result = obj;            
+            result = JsonConvert.DeserializeObject(strJson, mType);
         }
         catch (Exception exc)
         {
@@ -59,10 +57,8 @@ public static class AppMod
     {
         try
         {
-            Object srcObj = pObjSrc;
-            PropertyInfo[] srcProps = srcObj.GetType().GetProperties();
-            Object destObj = pObjDest;
-            PropertyInfo[] destProps = destObj.GetType().GetProperties();
+            PropertyInfo[] srcProps = pObjSrc.GetType().GetProperties();
+            PropertyInfo[] destProps = pObjDest.GetType().GetProperties();
             foreach (PropertyInfo srcProp in srcProps)
             {
                 foreach (PropertyInfo destProp in destProps)
@@ -71,7 +67,7 @@ public static class AppMod
                     {
                         try
                         {
-                            destProp.SetValue(destObj, srcProp.GetValue(srcObj, null), null);
+                            destProp.SetValue(pObjDest, srcProp.GetValue(pObjSrc, null), null);
                         }
                         catch (Exception exc)
                         {

@@ -86,8 +86,7 @@ public class AppTripLogic
             Props.PriceCompNet = Props.PriceCompany - Props.PriceClientDiscount + secVal;
 
 
-            bool swICS = end && Props.id > 0;
-            if (swICS)
+            if (end && Props.id > 0)
             {
                 if (Props.PriceFrozen)
                 {

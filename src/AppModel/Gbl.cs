@@ -301,7 +301,7 @@ public static class Gbl
         try
         {
             number = Math.Ceiling(number);
-            Response = (decimal)(int)(Math.Ceiling((decimal)(number / ceiling)) * ceiling);
+            Response = (int)(Math.Ceiling(number / ceiling) * ceiling);
         }
         catch (Exception exc)
         {

@@ -59,7 +59,6 @@ public static class TaxiMeter
             swRun = true;
             int run = ++Run;
                         
-            ThrMain = null;
             ThrMain = new Thread(() => BucleMain(run));
             ThrMain.Start();
 

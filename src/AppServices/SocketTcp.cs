@@ -153,7 +153,6 @@ public static class SocketTcp
                 await ManageFeeGet();
                 await SetStatus("WAITING");
                 SwRun = true;
-                ThrMain = null;
                 ThrMain = new Thread(new ThreadStart(BucleMain));
                 ThrMain.Start();
                 OnStartListening();
@@ -297,8 +296,7 @@ public static class SocketTcp
     {
         try
         {
-            AppLatLonAddModel Loc = new AppLatLonAddModel();
-            Loc = await GetLocation();
+            AppLatLonAddModel Loc = await GetLocation();
 
             lock (SockClient.Client)
             {
@@ -406,8 +404,7 @@ public static class SocketTcp
                     if (Trip.Props.id <= 0)
                     {
                         string _SQL = $"SELECT * FROM Trips WHERE id='{evArg.TripId}'";
-                        var ListTrip = new List<AppTripModel>();
-                        ListTrip = await Sqlite.db.QueryAsync<AppTripModel>(_SQL);
+                        var ListTrip = await Sqlite.db.QueryAsync<AppTripModel>(_SQL);
                         if (ListTrip.Count <= 0)
                         {
                             OnTripDataAccept(evArg);
@@ -491,8 +488,7 @@ public static class SocketTcp
             data = data.Replace("[CANCELTRIP]", "");
 
             var _SQL = "UPDATE Trips SET Status='CANCELLED' WHERE id=?;";
-            var Args1 = new object[] { data };
-            await Sqlite.db.ExecuteAsync(_SQL, Args1);
+            await Sqlite.db.ExecuteAsync(_SQL, data);
             await SendAckTripCancel(data);
 
             var audioManager = Plugin.Maui.Audio.AudioManager.Current;
@@ -522,7 +518,7 @@ public static class SocketTcp
                             new KeyValuePair<string, string>("pToken", _Token) ,
                             new KeyValuePair<string, string>("pTripId", pTripId)
                     });
-            string _HttpResponse = await HttpHelper.HttpPostRequest("Trip/AckTripGot", _HttpContent);
+            await HttpHelper.HttpPostRequest("Trip/AckTripGot", _HttpContent);
             await Task.Run(() => true);
         }
         catch (Exception ex)
@@ -542,7 +538,7 @@ public static class SocketTcp
                             new KeyValuePair<string, string>("pToken", _Token),
                             new KeyValuePair<string, string>("pTripId", TripId)
                     });
-            string _HttpResponse = await HttpHelper.HttpPostRequest("Trip/AckTripCancel", _HttpContent);
+            await HttpHelper.HttpPostRequest("Trip/AckTripCancel", _HttpContent);
             await Task.Run(() => true);
         }
         catch (Exception ex)
@@ -557,8 +553,7 @@ public static class SocketTcp
         string _jsonLoc = "{}";
         try
         {
-            AppLatLonAddModel Loc = new AppLatLonAddModel();
-            Loc = await GetLocation();
+            AppLatLonAddModel Loc = await GetLocation();
             _jsonLoc = JsonConvert.SerializeObject(Loc);
         }
         catch (Exception ex)
@@ -571,8 +566,7 @@ public static class SocketTcp
             string _Token = await Gbl.GetCurToken();
             string _Version = AppInfo.Current.BuildString;
 
-            string _Android_ID = "";
-            _Android_ID = Android.Provider.Settings.Secure.GetString(
+            string _Android_ID = Android.Provider.Settings.Secure.GetString(
                                     Android.App.Application.Context.ContentResolver,
                                     Android.Provider.Settings.Secure.AndroidId);
             if (_Android_ID == null) _Android_ID = "";

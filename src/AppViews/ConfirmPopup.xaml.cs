@@ -42,10 +42,9 @@ public partial class ConfirmPopup : Popup
         try
         {
             IAudioManager audioManager = AudioManager.Current;
-            Stream audioStream;
             // If opening the sound file throws, Close is skipped and the popup stays open, because
             // it cannot be dismissed by tapping outside.
-            audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
+            Stream audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
             var player = audioManager.CreatePlayer(audioStream);
             audioStream.Dispose();
             player.PlaybackEnded += (sender, e) => player.Dispose();
@@ -68,8 +67,7 @@ public partial class ConfirmPopup : Popup
         try
         {
             IAudioManager audioManager = AudioManager.Current;
-            Stream audioStream;
-            audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
+            Stream audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
             var player = audioManager.CreatePlayer(audioStream);
             audioStream.Dispose();
             player.PlaybackEnded += (sender, e) => player.Dispose();
