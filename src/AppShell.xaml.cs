@@ -42,7 +42,7 @@ public partial class AppShell : Shell
                 connClickCo = 0;
                 // The table rebuild runs only while the socket status is "NONE", so local data is
                 // not wiped during an active connection.
-                if (SocketTcp.Status != "NONE") return;
+                if (SocketTcp.Status != AppStatusEnum.NONE) return;
                 AppData.SQLiteHelper sqlite = new();
                 sqlite.RecreateDBData();
                 await DisplayAlert("Obtevan", "TABLES RE-CREATED...", "OK");
@@ -66,7 +66,7 @@ public partial class AppShell : Shell
                     tbiConnStatus.IconImageSource = "circle_red.png";
                 // Checked after the online flag so that a "NONE" status always shows the hibernate
                 // icon, whatever the online state.
-                if (SocketTcp.Status.Equals("NONE"))
+                if (SocketTcp.Status.Equals(AppStatusEnum.NONE))
                     tbiConnStatus.IconImageSource = "hibernate.png";
             });
             await Task.Run(() => true);
@@ -96,7 +96,7 @@ public partial class AppShell : Shell
             {
                 // The status is set to "ONACCEPT" before the popup shows, and the answer is sent
                 // only after the driver closes it.
-                await SocketTcp.SetStatus("ONACCEPT", "0");
+                await SocketTcp.SetStatus(AppStatusEnum.ONACCEPT, "0");
                 sw = false;
                 await Shell.Current.GoToAsync("//ServicePage");
                 MainThread.BeginInvokeOnMainThread(async () =>
@@ -126,14 +126,14 @@ public partial class AppShell : Shell
                 // "REJECTED" status.
                 SocketTcp.Trip.Props.id = long.Parse(data);
                 SocketTcp.Trip.Props.DriverId = Gbl.User.Id;
-                await SocketTcp.SetStatus("REJECTED", "0");
+                await SocketTcp.SetStatus(AppStatusEnum.REJECTED, "0");
             }
         }
         catch (Exception ex)
         {
             Gbl.LogErrorHttp("AppShell.AskForTrip:" + ex.Message);
             // Any failure while answering puts the driver back to "WAITING".
-            await SocketTcp.SetStatus("WAITING", "0");
+            await SocketTcp.SetStatus(AppStatusEnum.WAITING, "0");
         }
     }
     private async void CheckLog()

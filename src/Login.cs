@@ -50,7 +50,7 @@ namespace Obtevan
                 btnStart.IsEnabled = false;
 
                 var audio = Plugin.Maui.Audio.AudioManager.Current;
-                using var soundStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+                using var soundStream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
                 var playertyping = audio.CreatePlayer(soundStream);
                 playertyping.PlaybackEnded += (sender, e) => playertyping.Dispose();
                 playertyping.Play();
@@ -109,7 +109,7 @@ namespace Obtevan
                 btnForget.IsEnabled = false;
 
                 var audio = Plugin.Maui.Audio.AudioManager.Current;
-                using var soundStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+                using var soundStream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
                 var playertyping = audio.CreatePlayer(soundStream);
                 playertyping.PlaybackEnded += (sender, e) => playertyping.Dispose();
                 playertyping.Play();

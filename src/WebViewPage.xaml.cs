@@ -40,7 +40,7 @@ public partial class WebViewPage : ContentPage
             var vAudioManager = AudioManager.Current;
             // A new player is created from the packaged sound on every tap, and released when the
             // click has played; the click plays before navigation, and any error skips navigation too.
-            using var vClickSound = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            using var vClickSound = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             var vClickPlayer = vAudioManager.CreatePlayer(vClickSound);
             vClickPlayer.PlaybackEnded += (sender, e) => vClickPlayer.Dispose();
             vClickPlayer.Play();
@@ -61,7 +61,7 @@ public partial class WebViewPage : ContentPage
         try
         {
             var vAudioManager = AudioManager.Current;
-            using var vClickSound = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            using var vClickSound = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             var vClickPlayer = vAudioManager.CreatePlayer(vClickSound);
             vClickPlayer.PlaybackEnded += (sender, e) => vClickPlayer.Dispose();
             vClickPlayer.Play();
@@ -81,7 +81,7 @@ public partial class WebViewPage : ContentPage
         try
         {
             var vAudioManager = AudioManager.Current;
-            using var vClickSound = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            using var vClickSound = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             var vClickPlayer = vAudioManager.CreatePlayer(vClickSound);
             vClickPlayer.PlaybackEnded += (sender, e) => vClickPlayer.Dispose();
             vClickPlayer.Play();

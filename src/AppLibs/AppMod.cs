@@ -88,7 +88,7 @@ public static class AppMod
         long resp = 0;
         try
         {            
-            resp = (pSecs * 10000000);
+            resp = pSecs * TimeSpan.TicksPerSecond;
         }
         catch (Exception exc)
         {

@@ -11,7 +11,7 @@ namespace Obtevan.AppServices;
 public static class SocketTcp
 {
     private static SQLiteHelper Sqlite = new SQLiteHelper();
-    public static string Status = "NONE";
+    public static string Status = AppStatusEnum.NONE;
     public static DateTime StatusTime = DateTime.Now;
     public static AppTripLogic Trip { get; set; } = new AppTripLogic();
     public static CheckedConnStatusEventArgs ConnSt = new CheckedConnStatusEventArgs();
@@ -100,13 +100,13 @@ public static class SocketTcp
     {
         switch (Status)
         {
-            case "WAITING":
+            case AppStatusEnum.WAITING:
                 Trip = new AppTripLogic();
                 break;
-            case "FINISH":
+            case AppStatusEnum.FINISH:
                 Trip = new AppTripLogic();
                 break;
-            case "BUSY":
+            case AppStatusEnum.BUSY:
                 Trip = new AppTripLogic();
                 break;
             default:
@@ -151,7 +151,7 @@ public static class SocketTcp
             if (Gbl.User.Id > 0)
             {
                 await ManageFeeGet();
-                await SetStatus("WAITING");
+                await SetStatus(AppStatusEnum.WAITING);
                 SwRun = true;
                 ThrMain = new Thread(new ThreadStart(BucleMain));
                 ThrMain.Start();
@@ -186,7 +186,7 @@ public static class SocketTcp
             ThrMain = null;
             SockClient?.Close();
             SockClient = null;
-            await SetStatus("NONE");
+            await SetStatus(AppStatusEnum.NONE);
             ConnSt.OnLine = false;
             OnCheckConnStatus(ConnSt);
         }
@@ -212,7 +212,7 @@ public static class SocketTcp
             Login.Email = Gbl.User.Email;
             Login.Pw = Gbl.User.Password;
 
-            string _Msg = "[LOGIN]" + Login.ToString();
+            string _Msg = AppEventEnum.LOGIN + Login.ToString();
             Client = SockClient = new TcpClient(RemoteEp.Address.ToString(), RemoteEp.Port);
 
             Byte[] DataToSend = System.Text.Encoding.ASCII.GetBytes(_Msg);
@@ -258,23 +258,23 @@ public static class SocketTcp
     {
         try
         {
-            if (data.Contains("[GPS]"))
+            if (data.Contains(AppEventEnum.GPS))
             {
                 await SendGPS(data);
             }
-            else if (data.Contains("[MSG]"))
+            else if (data.Contains(AppEventEnum.MSG))
             {
                 await ManageMsg(data);
             }
-            else if (data.Contains("[VIEWTRIP]"))
+            else if (data.Contains(AppEventEnum.VIEWTRIP))
             {
                 await ManageTrip(data);
             }
-            else if (data.Contains("[CANCELTRIP]"))
+            else if (data.Contains(AppEventEnum.CANCELTRIP))
             {
                 await ManageCancelTrip(data);
             }
-            else if (data.Contains("[ACK]"))
+            else if (data.Contains(AppEventEnum.ACK))
             {
                 DateTime dt = DateTime.Now;
                 Byte[] DataToSend = System.Text.Encoding.ASCII.GetBytes("[ACK]OK:" + dt.ToString());
@@ -301,16 +301,16 @@ public static class SocketTcp
             lock (SockClient.Client)
             {
                 string _jsonLoc = JsonConvert.SerializeObject(Loc);
-                Byte[] DataToSend = System.Text.Encoding.ASCII.GetBytes("[GPS]" + _jsonLoc);
+                Byte[] DataToSend = System.Text.Encoding.ASCII.GetBytes(AppEventEnum.GPS + _jsonLoc);
                 SockClient.Client.Send(DataToSend);
             }
 
             ConnSt.OnLine = true;
             OnCheckConnStatus(ConnSt);
 
-            data = data.Replace("[GPS]", "");
+            data = data.Replace(AppEventEnum.GPS, "");
 
-            if (data.Equals("NONE")) await SetStatus(Status);
+            if (data.Equals(AppStatusEnum.NONE)) await SetStatus(Status);
 
             if (data != Status)
             {
@@ -340,7 +340,7 @@ public static class SocketTcp
     {
         try
         {
-            data = data.Replace("[MSG]", "");
+            data = data.Replace(AppEventEnum.MSG, "");
             var Obj = new AppMessageLogic();
             string[] Args = data.Split("|");
             Obj.Props.id = long.Parse(Args[0]);
@@ -349,7 +349,7 @@ public static class SocketTcp
             Obj.Props.Sync = true;
             if (Gbl.IsNumber(await Obj.Save()))
             {
-                data = "[MSGACK]" + Obj.Props.id;
+                data = AppEventEnum.MSGACK + Obj.Props.id;
                 Byte[] DataToSend = System.Text.Encoding.ASCII.GetBytes(data);
                 SockClient.Client.Send(DataToSend);
                 OnGotMessage();
@@ -385,10 +385,10 @@ public static class SocketTcp
         
         try
         {
-            if (Status.Equals("WAITING") || Status.Equals("ONPICKUP"))
+            if (Status.Equals(AppStatusEnum.WAITING) || Status.Equals(AppStatusEnum.ONPICKUP))
             {
                 AcceptTripDataEventArgs evArg = new AcceptTripDataEventArgs();
-                data = data.Replace("[VIEWTRIP]", "");
+                data = data.Replace(AppEventEnum.VIEWTRIP, "");
                 string[] Args = data.Split('|');
                 evArg.TripId = long.Parse(Args[0]);
                 evArg.TripCost = Convert.ToDecimal(Args[1]);
@@ -458,14 +458,14 @@ public static class SocketTcp
 
                 switch (Status)
                 {
-                    case "WAITING":
-                        await SetStatus("ONPICKUP");
+                    case AppStatusEnum.WAITING:
+                        await SetStatus(AppStatusEnum.ONPICKUP);
                         break;
-                    case "ONACCEPT":
-                        await SetStatus("ONPICKUP");
+                    case AppStatusEnum.ONACCEPT:
+                        await SetStatus(AppStatusEnum.ONPICKUP);
                         break;
-                    case "ONPICKUP":
-                        await SetStatus("ONPICKUP");
+                    case AppStatusEnum.ONPICKUP:
+                        await SetStatus(AppStatusEnum.ONPICKUP);
                         break;
                     default:
                         await SetStatus(Status);
@@ -485,14 +485,14 @@ public static class SocketTcp
     {
         try
         {
-            data = data.Replace("[CANCELTRIP]", "");
+            data = data.Replace(AppEventEnum.CANCELTRIP, "");
 
             var _SQL = "UPDATE Trips SET Status='CANCELLED' WHERE id=?;";
             await Sqlite.db.ExecuteAsync(_SQL, data);
             await SendAckTripCancel(data);
 
             var audioManager = Plugin.Maui.Audio.AudioManager.Current;
-            using var sfxStream = await FileSystem.OpenAppPackageFileAsync("slotmachine_alert.wav");
+            using var sfxStream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.CancelService);
             var player = audioManager.CreatePlayer(sfxStream);
             player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();
@@ -503,7 +503,7 @@ public static class SocketTcp
         }
         finally
         {
-            await SetStatus("WAITING");
+            await SetStatus(AppStatusEnum.WAITING);
         }
     }
     private static async Task SendAckTripGot(string pTripId)
@@ -608,7 +608,7 @@ public static class SocketTcp
         {
             if (Trip.Props.id > 0 || !string.IsNullOrEmpty(Trip.Props.idInDriver)) 
             { 
-                Trip.Props.Status = "FINISH";
+                Trip.Props.Status = TripStatusEnum.FINISH;
                 try
                 {
                     SQLiteHelper Sqlite = new SQLiteHelper();
@@ -628,7 +628,7 @@ public static class SocketTcp
                     Gbl.LogErrorHttp("SocketTcp.SendFinish.1:" + ex.Message);
                 }
                 await Trip.Save();
-                await SetStatus("WAITING");
+                await SetStatus(AppStatusEnum.WAITING);
             }
         }
         catch (Exception ex)
@@ -702,21 +702,21 @@ public static class SocketTcp
 
             switch (Status)
             {
-                case "NONE":
+                case AppStatusEnum.NONE:
                     SockClient = null;
                     Trip.Props = new AppTripModelApi();
                     break;
-                case "WAITING":
+                case AppStatusEnum.WAITING:
                     Trip.Props = new AppTripModelApi();
                     break;
-                case "REJECTED":
+                case AppStatusEnum.REJECTED:
                     Trip.Props = new AppTripModelApi();
                     break;
-                case "ONROAD":
+                case AppStatusEnum.ONROAD:
                     Trip.Props.GPSBegin = GPSLoc;
                     await Trip.Save();
                     break;
-                case "ONDONE":
+                case AppStatusEnum.ONDONE:
                     Trip.Props.GPSEnd = GPSLoc;
                     await Trip.Save();
                     break;
@@ -810,8 +810,7 @@ public static class SocketTcp
             string mode = "driving";
             string Loc1 = $"{Src.StartLocation.Lat},{Src.StartLocation.Lng}";
             string Loc2 = $"{Dest.StartLocation.Lat},{Dest.StartLocation.Lng}";
-            const string MapsKey = "YOUR_GOOGLE_MAPS_API_KEY";
-            string parameters = $@"?mode={mode}&origin={Loc1}&destination={Loc2}&key={MapsKey}";
+            string parameters = $@"?mode={mode}&origin={Loc1}&destination={Loc2}&key={AppLibs.Constants.GoogleMapsApiKey}";
             string url_maps = @"https://maps.googleapis.com/maps/api/";
             string url_directions = @"directions/json";
             string http_response = await HttpHelper.HttpGetRequest(url_maps, url_directions, parameters);

@@ -44,7 +44,7 @@ public partial class ConfirmPopup : Popup
             IAudioManager audioManager = AudioManager.Current;
             // If opening the sound file throws, Close is skipped and the popup stays open, because
             // it cannot be dismissed by tapping outside.
-            Stream audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
+            Stream audioStream = await FileSystem.Current.OpenAppPackageFileAsync(AppModel.ButtonsSoundsEnum.Click);
             var player = audioManager.CreatePlayer(audioStream);
             audioStream.Dispose();
             player.PlaybackEnded += (sender, e) => player.Dispose();
@@ -67,7 +67,7 @@ public partial class ConfirmPopup : Popup
         try
         {
             IAudioManager audioManager = AudioManager.Current;
-            Stream audioStream = await FileSystem.Current.OpenAppPackageFileAsync("click_typewriter.wav");
+            Stream audioStream = await FileSystem.Current.OpenAppPackageFileAsync(AppModel.ButtonsSoundsEnum.Click);
             var player = audioManager.CreatePlayer(audioStream);
             audioStream.Dispose();
             player.PlaybackEnded += (sender, e) => player.Dispose();

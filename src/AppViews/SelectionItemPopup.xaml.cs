@@ -52,7 +52,7 @@ public partial class SelectionItemPopup : Popup
             IAudioManager audioManager = AudioManager.Current;
             // The click sound plays before Close; a failure to open the sound file skips Close,
             // and the error is only logged.
-            using var audioStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            using var audioStream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             var player = audioManager.CreatePlayer(audioStream);
             player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();
@@ -71,7 +71,7 @@ public partial class SelectionItemPopup : Popup
         try
         {
             IAudioManager audioManager = AudioManager.Current;
-            using var audioStream = await FileSystem.OpenAppPackageFileAsync("click_typewriter.wav");
+            using var audioStream = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.Click);
             var player = audioManager.CreatePlayer(audioStream);
             player.PlaybackEnded += (sender, e) => player.Dispose();
             player.Play();

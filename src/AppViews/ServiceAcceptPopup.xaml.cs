@@ -66,7 +66,7 @@ public partial class ServiceAcceptPopup : Popup
                     case 5:
                     case 10:
                     case 15:
-                        using (var chime = await FileSystem.OpenAppPackageFileAsync("dingdong_airplane.wav"))
+                        using (var chime = await FileSystem.OpenAppPackageFileAsync(ButtonsSoundsEnum.NotiService))
                         {
                             var player = AudioManager.Current.CreatePlayer(chime);
                             player.PlaybackEnded += (sender, e) => player.Dispose();
